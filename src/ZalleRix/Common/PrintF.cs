@@ -1,8 +1,6 @@
 using System;
 using System.Data;
 using FastReport;
-using FastReport.Data;
-using FastReport.Export.Image;
 using ZalleRix.Model;
 using FastReport.Export.Pdf;
 using System.Windows.Forms;

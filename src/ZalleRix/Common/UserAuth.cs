@@ -25,7 +25,7 @@ namespace ZalleRix.Common
                 {
                     UseShellExecute = true,
                     FileName = path + "/PrintAppAuth.exe",
-                    ArgumentList = { "config", key ?? string.Empty, val ?? string.Empty },
+                    Arguments = "config \"" + key + "\" \"" + val + "\"",
                     WindowStyle = ProcessWindowStyle.Hidden,
                     Verb = "runas",
                 }))
@@ -135,7 +135,7 @@ namespace ZalleRix.Common
                 using (var process = Process.Start(new ProcessStartInfo
                 {
                     FileName = path + "/PrintAppAuth.exe",
-                    ArgumentList = { "PowerBoot", code ?? string.Empty },
+                    Arguments = "PowerBoot \"" + code + "\"",
                     CreateNoWindow = true,
                     UseShellExecute = true, // 必须为true才能提升权限
                     WindowStyle = ProcessWindowStyle.Hidden,
