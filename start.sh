@@ -10,7 +10,7 @@ dotnet build src/PrintApp -o out -v q -nologo
 [ -f out/kept.config ] && mv out/kept.config out/PrintApp.exe.config
 dotnet build stubs/Backend -o out/backend -v q -nologo
 cp -L "$(command -v mono)" out/mono
-pgrep -x mosquitto > /dev/null || mosquitto -d -p 1883
+(echo > /dev/tcp/localhost/1883) 2> /dev/null || mosquitto -d -p 1883
 mono out/backend/Backend.exe http://localhost:5081/ &
 trap 'kill $!' EXIT
 out/mono out/PrintApp.exe "$@"
