@@ -104,7 +104,7 @@ namespace FastReport.Export.Pdf
 {
     public class PDFExport
     {
-        public enum PdfStandard { None, PdfA_2a, PdfA_3b, PdfX_3, PdfX_4 }
+        public enum PdfStandard { None, PdfX_4 }
 
         public bool ImagesOriginalResolution { get; set; }
         public bool PrintOptimized { get; set; }
