@@ -21,7 +21,7 @@ namespace PrintApp.Tests
         public const string Backend = "http://localhost:5091/";
         public const string Api = "http://localhost:5090/api/Print/";
         public MainForm Form;
-        public HttpClient Client = new HttpClient();
+        private HttpClient client = new HttpClient();
 
         public AppFixture()
         {
@@ -42,7 +42,7 @@ namespace PrintApp.Tests
         public HttpContent Post(string action, object model)
         {
             StringContent json = new StringContent(JsonConvert.SerializeObject(model), Encoding.UTF8, "application/json");
-            return Client.PostAsync(Api + action, json).Result.Content;
+            return client.PostAsync(Api + action, json).Result.Content;
         }
 
         public JObject PostJson(string action, object model)
