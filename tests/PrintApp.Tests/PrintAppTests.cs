@@ -47,13 +47,20 @@ namespace PrintApp.Tests
         }
 
         [Fact]
-        public void GetPdfbase64PrintsOnlyTheAskedRows()
+        public void GetPdfbase64PrintsTheAskedRowsOrElseTheTemplatesOwn()
         {
             string text = Base64PdfText(app.PostJson("getPdfbase64",
                 new { token = Token, mburl = Mburl, dataurl = Listurl, dataids = "3,4" }));
             Assert.Contains("3 直尺 7", text);
             Assert.Contains("4 笔记本 30", text);
             Assert.DoesNotContain("铅笔", text);
+            foreach (string dataids in new[] { "", null })
+            {
+                string own = Base64PdfText(app.PostJson("getPdfbase64",
+                    new { token = Token, mburl = Mburl, dataurl = Listurl, dataids }));
+                Assert.Contains("2 橡皮 5", own);
+                Assert.DoesNotContain("直尺", own);
+            }
         }
 
         [Fact]
@@ -72,13 +79,10 @@ namespace PrintApp.Tests
         }
 
         [Fact]
-        public void ABadTemplateOrNoDataidsGivesCode1()
+        public void ABadTemplateGivesCode1()
         {
             JObject badTemplate = app.PostJson("base64", new { moban = "<Report>", zd = new object[0], data = new object[0] });
             Assert.Equal(1, (int)badTemplate["code"]);
-            JObject noIds = app.PostJson("getPdfbase64", new { token = Token, mburl = Mburl, dataurl = Listurl, dataids = "" });
-            Assert.Equal(1, (int)noIds["code"]);
-            Assert.Empty(noIds["data"]);
         }
 
         [Fact]

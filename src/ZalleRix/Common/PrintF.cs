@@ -41,6 +41,10 @@ namespace ZalleRix.Common
                     table1.Columns.Add(item["field_name"], typeof(String));
                 }
                 var data = await HttpApi.CallDataAsync(dataurl,token, dataids);
+                if (data == null)
+                {
+                    return;
+                }
                 foreach (var item in data)
                 {
                     DataRow row1 = table1.NewRow();

@@ -107,7 +107,7 @@ namespace ZalleRix.Controllers
                 {
                     table1.Columns.Add(item["field_name"], typeof(String));
                 }
-                var ids = Regex.Split(model.Dataids, ",");
+                var ids = string.IsNullOrEmpty(model.Dataids) ? new string[0] : Regex.Split(model.Dataids, ",");
                 if (ids.Length > 0)
                 {
                     var d = await CallDataAsync(model.Dataurl, model.Token, model.Dataids);
@@ -235,8 +235,7 @@ namespace ZalleRix.Controllers
                 }
                 catch (HttpRequestException e)
                 {
-                    MessageBox.Show(e.Message);
-                    return null;
+                    throw new Exception(e.Message);
                 }
             }
         }
