@@ -149,7 +149,7 @@ namespace PrintApp.Tests
         [Fact]
         public void TheVersionCheckReadsTheBackendsVersion()
         {
-            Assert.Equal("1.0.1", HttpApi.CallvERAsync(AppFixture.Backend + "ver").Result.Ver);
+            Assert.Equal("1.0.1", HttpApi.CallVerAsync(AppFixture.Backend + "ver").Result.Ver);
         }
     }
 }

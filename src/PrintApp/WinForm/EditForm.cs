@@ -97,7 +97,7 @@ namespace PrintApp.WinForm
             if (report != null)
             {
                 string str = report.ReportResourceString;
-                var string0 = await HttpApi.SeveMbDataAsync(baocunurl, token, str);
+                var string0 = await HttpApi.SaveMbDataAsync(baocunurl, token, str);
                 // A null reply shows no message.
                 if (string0 != null)
                 {

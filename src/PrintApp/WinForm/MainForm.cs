@@ -72,7 +72,7 @@ namespace PrintApp.WinForm
             }
             if (!string.IsNullOrEmpty(settings["verurl"]))
             {
-                VerModel ver = await HttpApi.CallvERAsync(settings["verurl"]);
+                VerModel ver = await HttpApi.CallVerAsync(settings["verurl"]);
                 if (ver != null && ver.Ver != Application.ProductVersion)
                 {
                     MessageBox.Show(ver.Msg + "\r\n" + ver.Url, "版本更新");

@@ -13,7 +13,7 @@ namespace ZalleRix.Common
 {
     static class HttpApi
     {
-        public static async Task<VerModel> CallvERAsync(string apiUrl)
+        public static async Task<VerModel> CallVerAsync(string apiUrl)
         {
             var clientHandler = new HttpClientHandler();
             using (HttpClient client = new HttpClient(clientHandler))
@@ -96,7 +96,7 @@ namespace ZalleRix.Common
             }
         }
 
-        public static async Task<string> SeveMbDataAsync(string apiUrl, string token,string mbxml)
+        public static async Task<string> SaveMbDataAsync(string apiUrl, string token,string mbxml)
         {
             var clientHandler = new HttpClientHandler();
             using (HttpClient client = new HttpClient(clientHandler))
