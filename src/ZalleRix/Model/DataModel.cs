@@ -36,8 +36,8 @@ namespace ZalleRix.Model
             get { return _msg; }
             set { _msg = value; }
         }
-        private Listss _data = new Listss();
-        public Listss Data
+        private ListModel _data = new ListModel();
+        public ListModel Data
         {
             get { return _data; }
             set { _data = value; }

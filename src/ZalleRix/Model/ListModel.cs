@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace ZalleRix.Model
 {
-    public class Listss
+    public class ListModel
     {
         /// <summary>
         /// Starts as an empty list, so reading List before any assignment yields no rows instead of
