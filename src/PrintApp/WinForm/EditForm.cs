@@ -96,12 +96,11 @@ namespace PrintApp.WinForm
         {
             if (report != null)
             {
-                string str = report.ReportResourceString;
-                var string0 = await HttpApi.SaveMbDataAsync(baocunurl, token, str);
+                var msg = await HttpApi.SaveMbDataAsync(baocunurl, token, report.ReportResourceString);
                 // A null reply shows no message.
-                if (string0 != null)
+                if (msg != null)
                 {
-                    MessageBox.Show(string0);
+                    MessageBox.Show(msg);
                 }
 
             }
