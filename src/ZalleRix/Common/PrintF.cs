@@ -30,15 +30,15 @@ namespace ZalleRix.Common
         {
             report = new Report();
 
-            MbModel mbjson = await HttpApi.CallMbDataAsync(mburl, token);
+            MbModel mbmodel = await HttpApi.CallMbDataAsync(mburl, token);
 
-            if (mbjson != null)
+            if (mbmodel != null)
             {
-                DataTable table1 = new DataTable();
+                DataTable table = new DataTable();
         
-                foreach (var item in mbjson.Zd)
+                foreach (var item in mbmodel.Zd)
                 {
-                    table1.Columns.Add(item["field_name"], typeof(String));
+                    table.Columns.Add(item["field_name"], typeof(String));
                 }
                 var data = await HttpApi.CallDataAsync(dataurl,token, dataids);
                 if (data == null)
@@ -47,16 +47,16 @@ namespace ZalleRix.Common
                 }
                 foreach (var item in data)
                 {
-                    DataRow row1 = table1.NewRow();
-                    foreach (var itemz in mbjson.Zd)
+                    DataRow row = table.NewRow();
+                    foreach (var zd in mbmodel.Zd)
                     {
-                        row1[itemz["field_name"]] = item[itemz["field_name"]] == null ? "" : item[itemz["field_name"]].ToString();             
+                        row[zd["field_name"]] = item[zd["field_name"]] == null ? "" : item[zd["field_name"]].ToString();             
                     }
-                    table1.Rows.Add(row1);
+                    table.Rows.Add(row);
                 }
 
-                report.LoadFromString(mbjson.Moban);                //载入屏幕模板文件到报表
-                report.RegisterData(table1, "a");                     //绑定数据源
+                report.LoadFromString(mbmodel.Moban);                //载入屏幕模板文件到报表
+                report.RegisterData(table, "a");                     //绑定数据源
 
                 report.Prepare();
                 report.Show();

@@ -47,22 +47,22 @@ namespace ZalleRix.Controllers
                 report.LoadFromString(mbmodel.Moban);
 
 
-                DataTable table1 = new DataTable();
+                DataTable table = new DataTable();
                 foreach (var item in mbmodel.Zd)
                 {
-                    table1.Columns.Add(item["field_name"], typeof(String));
+                    table.Columns.Add(item["field_name"], typeof(String));
                 }
                 foreach (var item in mbmodel.Data)
                 {
-                    DataRow row1 = table1.NewRow();
-                    foreach (var itemz in mbmodel.Zd)
+                    DataRow row = table.NewRow();
+                    foreach (var zd in mbmodel.Zd)
                     {
-                        row1[itemz["field_name"]] = item[itemz["field_name"]] == null ? "" : item[itemz["field_name"]].ToString();
+                        row[zd["field_name"]] = item[zd["field_name"]] == null ? "" : item[zd["field_name"]].ToString();
                     }
-                    table1.Rows.Add(row1);
+                    table.Rows.Add(row);
                 }
                 report.LoadFromString(mbmodel.Moban);                //载入屏幕模板文件到报表
-                report.RegisterData(table1, "a");                     //绑定数据源
+                report.RegisterData(table, "a");                     //绑定数据源
                 report.Prepare();
 
                 var pdfExport = new PDFExport()
@@ -96,46 +96,46 @@ namespace ZalleRix.Controllers
         {
             try
             {
-                MbModel mbjson = await CallMbDataAsync(model.Mburl, model.Token);
+                MbModel mbmodel = await CallMbDataAsync(model.Mburl, model.Token);
 
                 FastReport.Report report = new FastReport.Report();
-                report.LoadFromString(mbjson.Moban);
+                report.LoadFromString(mbmodel.Moban);
 
 
-                DataTable table1 = new DataTable();
-                foreach (var item in mbjson.Zd)
+                DataTable table = new DataTable();
+                foreach (var item in mbmodel.Zd)
                 {
-                    table1.Columns.Add(item["field_name"], typeof(String));
+                    table.Columns.Add(item["field_name"], typeof(String));
                 }
                 var ids = string.IsNullOrEmpty(model.Dataids) ? new string[0] : Regex.Split(model.Dataids, ",");
                 if (ids.Length > 0)
                 {
-                    var d = await CallDataAsync(model.Dataurl, model.Token, model.Dataids);
-                    foreach (var item in d)
+                    var data = await CallDataAsync(model.Dataurl, model.Token, model.Dataids);
+                    foreach (var item in data)
                     {
-                        DataRow row1 = table1.NewRow();
-                        foreach (var itemz in mbjson.Zd)
+                        DataRow row = table.NewRow();
+                        foreach (var zd in mbmodel.Zd)
                         {
-                            row1[itemz["field_name"]] = item[itemz["field_name"]] == null ? "" : item[itemz["field_name"]].ToString();
+                            row[zd["field_name"]] = item[zd["field_name"]] == null ? "" : item[zd["field_name"]].ToString();
                         }
-                        table1.Rows.Add(row1);
+                        table.Rows.Add(row);
                     }
                 }
                 else
                 {
-                    foreach (var item in mbjson.Data)
+                    foreach (var item in mbmodel.Data)
                     {
-                        DataRow row1 = table1.NewRow();
-                        foreach (var itemz in mbjson.Zd)
+                        DataRow row = table.NewRow();
+                        foreach (var zd in mbmodel.Zd)
                         {
-                            row1[itemz["field_name"]] = item[itemz["field_name"]] == null ? "" : item[itemz["field_name"]].ToString();
+                            row[zd["field_name"]] = item[zd["field_name"]] == null ? "" : item[zd["field_name"]].ToString();
                         }
-                        table1.Rows.Add(row1);
+                        table.Rows.Add(row);
                     }
                 }
 
-                report.LoadFromString(mbjson.Moban);                //载入屏幕模板文件到报表
-                report.RegisterData(table1, "a");                     //绑定数据源
+                report.LoadFromString(mbmodel.Moban);                //载入屏幕模板文件到报表
+                report.RegisterData(table, "a");                     //绑定数据源
                 report.Prepare();
 
                 var pdfExport = new PDFExport()
@@ -270,29 +270,29 @@ namespace ZalleRix.Controllers
         {
             try
             {
-                DataTable table1 = new DataTable();
+                DataTable table = new DataTable();
                 foreach (var item in model.Zd)
                 {
-                    table1.Columns.Add(item["field_name"], typeof(String));
+                    table.Columns.Add(item["field_name"], typeof(String));
                 }
                 foreach (var item in model.Data)
                 {
-                    DataRow row1 = table1.NewRow();
-                    foreach (var itemz in model.Zd)
+                    DataRow row = table.NewRow();
+                    foreach (var zd in model.Zd)
                     {
-                        row1[itemz["field_name"]] = item[itemz["field_name"]] == null ? "" : item[itemz["field_name"]].ToString();
+                        row[zd["field_name"]] = item[zd["field_name"]] == null ? "" : item[zd["field_name"]].ToString();
                     }
-                    table1.Rows.Add(row1);
+                    table.Rows.Add(row);
                 }
 
-                Report report1 = new FastReport.Report();
+                Report report = new FastReport.Report();
 
-                report1.LoadFromString(model.Moban);                //载入屏幕模板文件到报表
+                report.LoadFromString(model.Moban);                //载入屏幕模板文件到报表
                 Console.WriteLine("载入模板完成");
-                report1.RegisterData(table1, "a");                     //绑定数据源
+                report.RegisterData(table, "a");                     //绑定数据源
                 Console.WriteLine("绑定数据源完成");
 
-                report1.Prepare();
+                report.Prepare();
                 Console.WriteLine("渲染完成");
                 var pdfExport = new PDFExport()
                 {
@@ -305,9 +305,9 @@ namespace ZalleRix.Controllers
                 };
 
                 MemoryStream memoryStream = new MemoryStream();
-                report1.Export(pdfExport, memoryStream);
+                report.Export(pdfExport, memoryStream);
                 Console.WriteLine("导出成功");
-                report1.Dispose();
+                report.Dispose();
                 Console.WriteLine("Report已释放");
                 return memoryStream;
             }
