@@ -77,7 +77,6 @@ namespace ZalleRix.Controllers
                MemoryStream memoryStream = new MemoryStream();
                 report.Export(pdfExport, memoryStream);
                 report.Dispose();
-                var fileName = Guid.NewGuid().ToString() + ".pdf";
                 Byte[] b = memoryStream.ToArray();
                 memoryStream.Dispose();
                 Console.WriteLine("MemoryStream已释放");
@@ -150,7 +149,6 @@ namespace ZalleRix.Controllers
                 MemoryStream memoryStream = new MemoryStream();
                 report.Export(pdfExport, memoryStream);
                 report.Dispose();
-                var fileName = Guid.NewGuid().ToString() + ".pdf";
                 var result = new JsonArray { new { pdf = memoryStream.ToArray() } };
                 memoryStream.Dispose();
                 Console.WriteLine("MemoryStream已释放");
@@ -330,7 +328,6 @@ namespace ZalleRix.Controllers
             try
             {
                 var memoryStream = ExportPdf(model);
-                var fileName = Guid.NewGuid().ToString() + ".pdf";
                 var result = new JsonArray { new { pdf = memoryStream.ToArray() } };
                 memoryStream.Dispose();
                 Console.WriteLine("MemoryStream已释放");
@@ -358,8 +355,7 @@ namespace ZalleRix.Controllers
                 var result = memoryStream.ToArray();
                 memoryStream.Dispose();
                 Console.WriteLine("MemoryStream已释放");
-                var fileResult = File(result, "application/pdf", fileName);
-                return fileResult;
+                return File(result, "application/pdf", fileName);
 
             }
             catch (Exception ex)
